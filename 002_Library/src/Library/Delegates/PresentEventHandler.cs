@@ -1,0 +1,6 @@
+using System;
+
+namespace GameKnight
+{
+	public delegate void PresentEventHandler(Object Sender, PresentEventArgs Arguments);
+}

@@ -1,0 +1,8 @@
+namespace GameKnight
+{
+	public interface ITimer
+	{
+		double TimePassed { get; }
+		double Update();
+	}
+}

@@ -1,5 +1,4 @@
 using System;
-using WIN32;
 
 namespace GameKnight
 {

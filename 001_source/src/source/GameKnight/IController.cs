@@ -6,16 +6,16 @@ namespace GameKnight
 	public interface IController
 	{
 		/// <summary>
-		/// Gets an array of buttons used by this controller.
-		/// </summary>
-		/// <value>An array of buttons.</value>
-		Button[] ButtonArray { get; }
-
-		/// <summary>
 		/// Gets an interface to the virtual console which the controller is connected to.
 		/// </summary>
 		/// <value>The virtual console.</value>
 		IConsole Console { get; }
+
+		/// <summary>
+		/// Gets an array of controls used by this controller.
+		/// </summary>
+		/// <value>An array of controls.</value>
+		IControl[] ControlArray { get; }
 
 		/// <summary>
 		/// Gets or sets a value indicating whether this controller is enabled. This property can prevent
@@ -31,9 +31,10 @@ namespace GameKnight
 		string Name { get; }
 
 		/// <summary>
-		/// Updates all buttons.
+		/// Sets the status of a control.
 		/// </summary>
-		/// <param name="InputDevice">An instance of InputDevice to retrieve button states from.</param>
-		void Update(InputDevice InputDevice);
+		/// <param name="Control">One of the controls in ControlArray.</param>
+		/// <param name="Pressed"><c>true</c> if the control is pressed; otherwise, <c>false</c>.</param>
+		void SetStatus(IControl Control, bool Pressed);
 	};
 }

@@ -6,11 +6,6 @@ namespace GameKnight
 	public interface IProcessor
 	{
 		/// <summary>
-		/// Frees all resources allocated by this processor.
-		/// </summary>
-		void Dispose();
-
-		/// <summary>
 		/// Runs the processor until specified amount of time has passed.
 		/// </summary>
 		/// <param name="TimePassed">The amount of time to spend running the processor.</param>

@@ -4,7 +4,6 @@ namespace GameKnight
 	/// Common interface for video sub-processors.
 	/// </summary>
 	public interface IVideoProcessor
-		: System.IDisposable
 	{
 		/// <summary>
 		/// Gets the amount of frames per second the video processor renders. This is relative to the amount of time
@@ -15,6 +14,16 @@ namespace GameKnight
 		/// VideoProcessor instance has produced.
 		/// </example>
 		int FPS { get; }
+
+		/// <summary>
+		/// Occurs when the video processor has finished a frame and hands it on to be presented.
+		/// </summary>
+		event PresentEventHandler Present;
+
+		/// <summary>
+		/// Gets the size of the frames this video processor renders, in pixels.
+		/// </summary>
+		System.Drawing.Size ScreenSize { get; }
 
 		/// <summary>
 		/// Runs this video processor until specified amount of time has elapsed.

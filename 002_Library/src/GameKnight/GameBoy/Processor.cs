@@ -1,4 +1,4 @@
-using GameKnight.GameBoy.Register;
+using static GameKnight.GameBoy.Register;
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -1470,6 +1470,10 @@ namespace GameKnight.GameBoy
 
             public static int STOP(Processor Processor, Opcode Opcode)
             {
+                if (Processor.KEY1 != null)
+                {
+                    Processor.KEY1.SpeedSwitch();
+                }
                 return 0;
             }
 

@@ -2,6 +2,8 @@ namespace GameKnight.GameBoy
 {
 	using System;
 
+	using System.Drawing;
+
 	using System.IO;
 
 	/// \addtogroup GameBoy_Class GameBoy Classes

@@ -1,0 +1,38 @@
+using Thread = System.Threading.Thread;
+using GameKnight;
+using Xunit;
+
+public class TimerAndPointerTests
+{
+    [Fact]
+    public void TimerCountsTimePassedExceptWhilePaused()
+    {
+        var Timer = new Timer();
+        Thread.Sleep(20);
+        var TimePassed = Timer.Update();
+        Assert.InRange(TimePassed, 0.015, 5);
+        Assert.Equal(TimePassed, Timer.TimePassed);
+        Timer.Pause();
+        Thread.Sleep(50);
+        Assert.Equal(0, Timer.Update());
+        Timer.Resume();
+        Assert.InRange(Timer.Update(), 0, 0.04);
+        Timer.Reset();
+        Assert.Equal(0, Timer.TimePassed);
+    }
+
+    [Fact]
+    public void PointerReadsAndWritesThroughItsDelegatesAndSteps()
+    {
+        var Memory = TestROM.Start(TestROM.Make(new byte[] { 0x18, 0xFE })).Memory;
+        var Pointer = new Pointer<ushort>(Memory.ReadU16, Memory.WriteU16, 0xC000);
+        Pointer.Value = 0x1234;
+        Pointer[1] = 0x5678;
+        Assert.Equal(new byte[] { 0x34, 0x12, 0x78, 0x56 }, new[] { Memory.ReadU8(0xC000), Memory.ReadU8(0xC001), Memory.ReadU8(0xC002), Memory.ReadU8(0xC003) });
+        Pointer++;
+        Assert.Equal(0x5678, Pointer.Value);
+        Pointer = Pointer + -1;
+        Assert.Equal(0x1234, Pointer.Value);
+        Assert.Equal(0x5678, Pointer[1]);
+    }
+}

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using Xunit;
 
@@ -62,6 +63,24 @@ public class CartridgeTests
         Assert.Equal(0x5A, Memory.ReadU8(0xA000));
         Memory.WriteU8(0x0000, 0x00);
         Assert.Equal(0xFF, Memory.ReadU8(0xA000));
+    }
+
+    [Fact]
+    public void MBC2RAMKeepsFourBitsMBC3ClockRegistersReadBackAndOtherTypesAreRefused()
+    {
+        var MBC2 = TestROM.Start(TestROM.Make(new byte[] { 0x18, 0xFE }, 0x06)).Memory;
+        MBC2.WriteU8(0x0000, 0x0A);
+        MBC2.WriteU8(0xA1FF, 0xAB);
+        Assert.Equal(0xFB, MBC2.ReadU8(0xA1FF));
+        var MBC3 = TestROM.Start(TestROM.Make(new byte[] { 0x18, 0xFE }, 0x10, 0x8000, 0x00, 0x03)).Memory;
+        MBC3.WriteU8(0x0000, 0x0A);
+        MBC3.WriteU8(0x4000, 0x08);
+        MBC3.WriteU8(0xA000, 0x3B);
+        MBC3.WriteU8(0x4000, 0x00);
+        Assert.Equal(0x00, MBC3.ReadU8(0xA000));
+        MBC3.WriteU8(0x4000, 0x08);
+        Assert.Equal(0x3B, MBC3.ReadU8(0xA000));
+        Assert.Throws<NotSupportedException>(() => TestROM.Start(TestROM.Make(new byte[] { 0x18, 0xFE }, 0xFC)));
     }
 
     [Fact]

@@ -124,8 +124,6 @@ namespace GameKnight.GameBoy
                         return 0xFF;
                     }
                     return (Controller == Controllers.MBC2) ? (byte)(RAM[Address] | 0xF0) : RAM[RAMAddress(Address)];
-                case 6:
-                    return WorkRAM[WorkAddress(Address)];
             }
             if (Address < 0xFE00)
             {
@@ -194,9 +192,6 @@ namespace GameKnight.GameBoy
                         RAM[RAMAddress(Address)] = Value;
                     }
                     return;
-                case 6:
-                    WorkRAM[WorkAddress(Address)] = Value;
-                    return;
             }
             if (Address < 0xFE00)
             {
@@ -232,11 +227,11 @@ namespace GameKnight.GameBoy
                     }
                     break;
                 case Controllers.MBC2:
-                    if ((Address < 0x4000) && ((Address & 0x100) == 0))
+                    if ((Address & 0x4100) == 0x0000)
                     {
                         RAMEnabled = (Value & 0x0F) == 0x0A;
                     }
-                    else if (Address < 0x4000)
+                    else if ((Address & 0x4100) == 0x0100)
                     {
                         ROMBank = ((Value & 0x0F) == 0) ? 1 : (Value & 0x0F);
                     }

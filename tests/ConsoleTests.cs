@@ -39,12 +39,14 @@ public class ConsoleTests
             0x01, 0x34, 0x12, 0xC5, 0xD1, 0x7A, 0xE0, 0x85, // PUSH BC; POP DE; LD A,D
             0x3E, 0x10, 0xD6, 0x20, 0x30, 0x02, 0x3E, 0x77, 0xE0, 0x86, // SUB 20h; JR NC skips LD A,77h unless it borrowed
             0xCD, 0x00, 0x02, 0xE0, 0x87, // CALL 0200h
+            0x31, 0xFF, 0xC0, 0xE8, 0x01, 0xF5, 0xC1, 0x79, 0xE0, 0x88, // LD SP,C0FFh; ADD SP,1: carries from bits 3 and 7; PUSH AF; POP BC; LD A,C
+            0x31, 0x10, 0xC1, 0xF8, 0xFF, 0xF5, 0xC1, 0x79, 0xE0, 0x89, // LD SP,C110h; LD HL,SP-1: carries from bit 7 only
             0x18, 0xFE
         });
         TestROM.Place(Image, 0x200, 0x3E, 0x99, 0xC9); // LD A,99h; RET
         var Console = TestROM.Start(Image);
         TestROM.Run(Console, TestROM.Frame);
-        Assert.Equal(new byte[] { 0xC3, 0x03, 0x01, 0x8E, 0x83, 0x12, 0x77, 0x99 }, Enumerable.Range(0xFF80, 8).Select(Console.Memory.ReadU8).ToArray());
+        Assert.Equal(new byte[] { 0xC3, 0x03, 0x01, 0x8E, 0x83, 0x12, 0x77, 0x99, 0x30, 0x10 }, Enumerable.Range(0xFF80, 10).Select(Console.Memory.ReadU8).ToArray());
     }
 
     [Fact]
@@ -58,6 +60,14 @@ public class ConsoleTests
         Console.Timer.Update();
         TestROM.Run(Console, TestROM.Frame);
         Assert.Equal(1, Console.Memory.ReadU8(0xFF86));
+        Console.Memory.WriteU8(0xFF05, 0x80);
+        Assert.Equal(0x80, Console.Memory.ReadU8(0xFF05));
+        // Stopped time is not counted when the timer starts again
+        Console.Memory.WriteU8(0xFF07, 0x01);
+        Thread.Sleep(20);
+        Console.Timer.Update();
+        Console.Memory.WriteU8(0xFF07, 0x05);
+        Assert.Equal(0x80, Console.Memory.ReadU8(0xFF05));
     }
 
     [Fact]
@@ -96,6 +106,7 @@ public class ConsoleTests
         var P1 = Console.ControllerArray[0];
         TestROM.Run(Console, TestROM.Frame);
         P1.SetStatus(P1.ControlArray.Single(Control => Control.Name == "Button A"), true);
+        Assert.Equal(0x10, Console.Memory.ReadU8(0xFF0F) & 0x10);
         P1.SetStatus(P1.ControlArray.Single(Control => Control.Name == "Down"), true);
         TestROM.Run(Console, TestROM.Frame);
         Assert.Equal(1, Console.Memory.ReadU8(0xFF87));
@@ -121,6 +132,11 @@ public class ConsoleTests
         Assert.All(Console.SerializationArray, Serializable => Assert.True(Serializable.Load(BinaryReader)));
         Assert.Equal(Count, Console.Memory.ReadU8(0xC000));
         Assert.Equal(Saved, Save(Console));
+        // A Color Game Boy's idle HDMA stays idle when loaded
+        var Color = TestROM.Start(TestROM.Make(new byte[] { 0x18, 0xFE }, 0x00, 0x8000, 0x80));
+        var ColorReader = new BinaryReader(new MemoryStream(Save(Color)));
+        Assert.All(Color.SerializationArray, Serializable => Assert.True(Serializable.Load(ColorReader)));
+        Assert.Equal(0xFF, Color.Memory.ReadU8(0xFF55));
     }
 
     private static byte[] Save(GameKnight.GameBoy.Console Console)

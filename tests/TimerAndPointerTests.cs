@@ -29,10 +29,12 @@ public class TimerAndPointerTests
         Pointer.Value = 0x1234;
         Pointer[1] = 0x5678;
         Assert.Equal(new byte[] { 0x34, 0x12, 0x78, 0x56 }, new[] { Memory.ReadU8(0xC000), Memory.ReadU8(0xC001), Memory.ReadU8(0xC002), Memory.ReadU8(0xC003) });
-        Pointer++;
+        var Old = Pointer++;
+        Assert.Equal(0x1234, Old.Value);
         Assert.Equal(0x5678, Pointer.Value);
-        Pointer = Pointer + -1;
-        Assert.Equal(0x1234, Pointer.Value);
-        Assert.Equal(0x5678, Pointer[1]);
+        var Back = Pointer + -1;
+        Assert.Equal(0x5678, Pointer.Value);
+        Assert.Equal(0x1234, Back.Value);
+        Assert.Equal(0x5678, Back[1]);
     }
 }

@@ -31,15 +31,11 @@ namespace GameKnight
         }
         public static Pointer<T> operator +(Pointer<T> Pointer, int Amount)
         {
-            Pointer.Address += Amount * Pointer.Size;
-            Pointer.ValueProperty = Pointer.ReadFunction(Pointer.Address);
-            return Pointer;
+            return new Pointer<T>(Pointer.ReadFunction, Pointer.WriteFunction, Pointer.Address + (Amount * Pointer.Size));
         }
         public static Pointer<T> operator ++(Pointer<T> Pointer)
         {
-            Pointer.Address += Pointer.Size;
-            Pointer.ValueProperty = Pointer.ReadFunction(Pointer.Address);
-            return Pointer;
+            return new Pointer<T>(Pointer.ReadFunction, Pointer.WriteFunction, Pointer.Address + Pointer.Size);
         }
         private int Address = 0;
         private readonly ReadDelegate ReadFunction = null;

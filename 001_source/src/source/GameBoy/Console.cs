@@ -161,8 +161,14 @@ namespace GameKnight.GameBoy
     {
       if (BinaryReader.ReadString() != "GameBoy") return false;
       if (BinaryReader.ReadInt32() != 0x00) return false;
+      byte Flags = 0;
       for (int i = 0; i < RegisterArray.Length; i++)
-        RegisterArray[i][i] = BinaryReader.ReadByte();
+      {
+        if ((i == 0x55) && (RegisterArray[i] is Register.HDMA)) ((Register.HDMA)RegisterArray[i]).Restore(BinaryReader.ReadByte());
+        else RegisterArray[i][i] = BinaryReader.ReadByte();
+        if (i == 0x0F) Flags = IF.Value;
+      }
+      IF[0x0F] = Flags;
       return true;
     }
 

@@ -51,7 +51,7 @@ namespace GameKnight.GameBoy
         this.Console = Console;
       }
 
-      public byte this[int Address] { get { return (byte)(Value | 0xE0); } set { Value = value; Console.InterruptMask = value; } }
+      public byte this[int Address] { get { return (byte)(Console.InterruptMask | 0xE0); } set { Value = value; Console.InterruptMask = value; } }
     }
 
     public class BGP : Register, IPalette
@@ -121,7 +121,6 @@ namespace GameKnight.GameBoy
             {
               if ((DataArray[i] & (1 << j)) == 0) Console.InterruptMask |= 0x10;
               DataArray[i] |= (byte)(1 << j);
-              break;
             }
             else DataArray[i] &= (byte)(~(1 << j));
           }
@@ -272,6 +271,8 @@ namespace GameKnight.GameBoy
       {
         Console.Memory.Copy(Source, Destination, 16); Destination += 16; Source += 16; DataArray[2] += 16; if (DataArray[2] == 0x00) DataArray[1]++; DataArray[4] += 16; if (DataArray[4] == 0x00) DataArray[3]++; Count -= 16; DataArray[5]--; if (DataArray[5] == 255) Enabled = false;
       }
+
+      public void Restore(byte Value) { DataArray[5] = Value; Enabled = (Value & 0x80) == 0; }
     }
 
     public class LCD : IRegister
@@ -393,7 +394,7 @@ namespace GameKnight.GameBoy
       public TMR(IConsole Console) { this.Console = Console; }
 
       public byte this[int Address] { get {  switch (Address & 3) { case 0: DataArray[0] = (byte)(16384.0 * (Application.TimePassed - LastTimePassed)); return DataArray[0]; case 1: Update(); break; case 3: return (byte)(0xF8 | DataArray[3]); } return DataArray[Address & 3]; }
-        set  { switch (Address & 3) { case 0: DataArray[0] = 0; LastTimePassed = Application.TimePassed; return; case 2: Cycles = CycleArray[value & 3]; break; } DataArray[Address & 3] = value; } }
+        set  { switch (Address & 3) { case 0: DataArray[0] = 0; LastTimePassed = Application.TimePassed; return; case 1: Ticks = value; break; case 2: Cycles = CycleArray[value & 3]; break; case 3: Update(); LastCount = CycleArray[value & 3] * Application.TimePassed; break; } DataArray[Address & 3] = value; } }
 
       public void Update()
       {

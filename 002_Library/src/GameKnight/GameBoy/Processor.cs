@@ -1133,14 +1133,14 @@ namespace GameKnight.GameBoy
 
                 if (Value >= 0)
                 {
-                    Processor.CarryFlag = Processor.SP > Temp;
+                    Processor.CarryFlag = (Processor.SP & 0xFF) + Value > 0xFF;
                 }
                 else
                 {
-                    Processor.CarryFlag = Processor.SP < Temp;
+                    Processor.CarryFlag = (Processor.SP & 0xFF) >= -Value;
                 }
 
-                Processor.HalfCarryFlag = ((Processor.SP ^ Value ^ Temp) & 0x1000) != 0;
+                Processor.HalfCarryFlag = ((Processor.SP ^ Value ^ Temp) & 0x10) != 0;
                 Processor.SP = Temp;
                 return 0;
             }
@@ -1167,14 +1167,14 @@ namespace GameKnight.GameBoy
 
                 if (Value >= 0)
                 {
-                    Processor.CarryFlag = Processor.SP > Temp;
+                    Processor.CarryFlag = (Processor.SP & 0xFF) + Value > 0xFF;
                 }
                 else
                 {
-                    Processor.CarryFlag = Processor.SP < Temp;
+                    Processor.CarryFlag = (Processor.SP & 0xFF) >= -Value;
                 }
 
-                Processor.HalfCarryFlag = ((Processor.SP ^ Value ^ Temp) & 0x1000) != 0;
+                Processor.HalfCarryFlag = ((Processor.SP ^ Value ^ Temp) & 0x10) != 0;
                 Processor.HL = Temp;
                 return 0;
 

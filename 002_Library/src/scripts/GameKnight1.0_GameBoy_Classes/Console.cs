@@ -184,10 +184,22 @@ namespace GameKnight.GameBoy
             {
                 return false;
             }
+            byte Flags = 0;
             for (int i = 0; i < RegisterArray.Length; i++)
             {
+                if ((i == 0x55) && (RegisterArray[i] is Register.HDMA))
+                {
+                    ((Register.HDMA)RegisterArray[i]).Restore(BinaryReader.ReadByte());
+                    continue;
+                }
                 RegisterArray[i][i] = BinaryReader.ReadByte();
+                if (i == 0x0f)
+                {
+                    Flags = IF.Value;
+                }
             }
+            // The writes after IF may have requested interrupts that were not pending when saved
+            IF[0x0f] = Flags;
             return true;
         }
 

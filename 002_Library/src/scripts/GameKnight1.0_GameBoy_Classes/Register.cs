@@ -83,7 +83,7 @@ namespace GameKnight.GameBoy
 
             public byte this[int Address]
             {
-                get { return (byte)(Value | 0xe0); }
+                get { return (byte)(Console.InterruptMask | 0xe0); }
                 set { Console.InterruptMask = (Value = value); }
             }
         }
@@ -472,6 +472,12 @@ namespace GameKnight.GameBoy
                     Enabled = false;
                 }
             }
+
+            public void Restore(byte Value)
+            {
+                DataArray[5] = Value;
+                Enabled = (Value & 0x80) == 0;
+            }
         }
 
         // LCD
@@ -711,8 +717,17 @@ namespace GameKnight.GameBoy
                             LastTimePassed = Console.Timer.TimePassed;
                             return;
 
+                        case 1:
+                            Ticks = value;
+                            break;
+
                         case 2:
                             Cycles = CycleArray[value & 3];
+                            break;
+
+                        case 3:
+                            Update();
+                            LastCount = CycleArray[value & 3]*Console.Timer.TimePassed;
                             break;
                     }
                     DataArray[Address & 3] = value;

@@ -1,5 +1,5 @@
 /* Stand-in for Kernel32.dll, which Mono on Linux lacks: the two performance-counter functions that
-   Timer_Class.cs calls, over the system's monotonic clock, counted in nanoseconds.
+   Timer.cs calls, over the system's monotonic clock, counted in nanoseconds.
    App.config maps Kernel32.dll to the libKernel32.so that the build makes of this file. */
 #include <time.h>
 

@@ -3,59 +3,48 @@ using System.Runtime.InteropServices;
 
 namespace GameKnight
 {
-	/*Summary
-	/*Description*/
 	/// <summary>
 	/// QueryPerformace counter to calculate how much time has passed.
 	/// </summary>
 	public sealed class Timer : ITimer
 	{
-		/*Attributes
-		/*Description*/
 		/// <summary>
 		/// Runtime dll reference to get the counter of measured time in the CPU clock.
 		/// </summary>
 		[DllImport("Kernel32.dll")]
 		private static extern bool QueryPerformanceCounter(out long Count);
 		
-		/*Description*/
 		/// <summary>
 		/// Runtime dll reference to get the capacity of a single measured time in the CPU clock.
 		/// </summary>
 		[DllImport("Kernel32.dll")]
 		private static extern bool QueryPerformanceFrequency(out long Frequency);
 
-		/*Description*/
 		/// <summary>
 		/// Holds the value of the current read from the CPU clock.
 		/// </summary>
 		private static long Count;
 
-		/*Description*/
 		/// <summary>
 		/// Static cached value holding the capacity of a single measured time in the CPU clock.
 		/// </summary>
 		private static long Frequency;
 		
-		/*Description*/
 		/// <summary>
 		/// Holds the value of the previous read from the CPU clock.
 		/// </summary>
 		private static long LastCount;
 
-		/*Description*/
 		/// <summary>
 		/// Set state of the timer.
 		/// </summary>
 		private static bool Paused;
 
-		/*Description*/
 		/// <summary>
 		/// TimePassed caching.
 		/// </summary>
 		private double TimePassedProperty = 0;
 		
-		/*Description*/
 		/// <summary>
 		/// Gets accumulated time passed.
 		/// </summary>
@@ -71,8 +60,6 @@ namespace GameKnight
 			}
 		}
 
-		/*Summary
-		/*Description*/
 		/// <summary>
 		/// Restart the timer and get the CPU clock capacity.
 		/// </summary>
@@ -81,8 +68,6 @@ namespace GameKnight
 			Reset();
 		}
 
-		/*Summary
-		/*Description*/
 		/// <summary>
 		/// Actual constructor that chould only be called once per application run.
 		/// Get the CPU clock capacity on first run regardless of the number of timer instances.
@@ -99,7 +84,6 @@ namespace GameKnight
 			}
 		}
 
-		/*Description*/
 		/// <summary>
 		/// Pauses work of the timer and sets the paused state to true.
 		/// </summary>
@@ -108,7 +92,6 @@ namespace GameKnight
 			Paused = true;
 		}
 
-		/*Description*/
 		/// <summary>
 		/// Restarts the timer.  This resets the accumulated time passed and begins counting again from 0.
 		/// </summary>
@@ -119,7 +102,6 @@ namespace GameKnight
 			LastCount = Count;
 		}
 		
-		/*Description*/
 		/// <summary>
 		/// Resumes work of the timer and sets the pause state to false.  This makes time start counting again from the moment of the call.
 		/// </summary>
@@ -130,7 +112,6 @@ namespace GameKnight
 			LastCount = Count;
 		}
 
-		/*Description*/
 		/// <summary>
 		/// Updates the timer if there is work for it to do by calculating how much time has passed according to the CPU clock capacity.  If the timer is paused, 0 is returned as a TimePassed value.
 		/// </summary>
@@ -140,7 +121,7 @@ namespace GameKnight
 			if (!Paused) 
 			{
 				QueryPerformanceCounter(out Count);
-				double timeSinceLastUpdate = (double)(Count - LastCount) / (double)Frequency;
+				double timeSinceLastUpdate = (double)(Count - LastCount) / Frequency;
 				TimePassed += timeSinceLastUpdate;
 				LastCount = Count;
 				return timeSinceLastUpdate;

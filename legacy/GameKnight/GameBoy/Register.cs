@@ -119,7 +119,7 @@ namespace GameKnight.GameBoy
           {
             if (InputDevice.Active(ButtonArray[(i * (ButtonArray.Length / 2)) + j].Key))
             {
-              if ((DataArray[i] & (1 << j)) == 0) Console.InterruptMask |= 0x10;
+              if ((DataArray[i] & (1 << j)) == 0) Console.InterruptMask |= Interrupts.ButtonHighToLow;
               DataArray[i] |= (byte)(1 << j);
             }
             else DataArray[i] &= (byte)(~(1 << j));
@@ -297,10 +297,10 @@ namespace GameKnight.GameBoy
           {
             if (ModeFlag == 1)
             {
-              Console.InterruptMask |= 1;
+              Console.InterruptMask |= Interrupts.VideoBlank;
             }
             else if (((InterruptSelection & (1 << ModeFlag)) != 0) && !CoincidenceFlag)
-              Console.InterruptMask |= 2;
+              Console.InterruptMask |= Interrupts.STAT;
             if (ModeFlag == 3) CheckScanLineInterrupt();
           }
         } 
@@ -335,7 +335,7 @@ namespace GameKnight.GameBoy
         {
           switch (Address & 7)
           {
-            case 1: DataArray[1] = (byte)((value & 0xF8) | (DataArray[1] & 7)); if (DisplayEnabled && (ModeFlag <= 1)) Console.InterruptMask |= 2; break;
+            case 1: DataArray[1] = (byte)((value & 0xF8) | (DataArray[1] & 7)); if (DisplayEnabled && (ModeFlag <= 1)) Console.InterruptMask |= Interrupts.STAT; break;
             case 5: DataArray[5] = value; CheckScanLineInterrupt(); break;
             default: DataArray[Address & 7] = value; break;
           }
@@ -347,8 +347,8 @@ namespace GameKnight.GameBoy
         CoincidenceFlag = (DataArray[4] == DataArray[5]);
         if (DisplayEnabled && CoincidenceFlag)
         {
-          if (Coincidence && ((IE.Value & 2) != 0))
-            Console.InterruptMask |= 2;
+          if (Coincidence && ((IE.Value & Interrupts.STAT) != 0))
+            Console.InterruptMask |= Interrupts.STAT;
         }
       }
     }
@@ -407,7 +407,7 @@ namespace GameKnight.GameBoy
             if (Ticks >= 256)
             {
               Ticks = DataArray[2] + (Ticks & 255);
-              Console.InterruptMask |= 4;
+              Console.InterruptMask |= Interrupts.TimerOverflow;
             }
           }
         }

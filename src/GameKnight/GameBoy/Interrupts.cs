@@ -26,7 +26,7 @@ namespace GameKnight.GameBoy
 		public const int SerialTransfer = 8;
 
 		/// <summary>
-		/// Interrupt raised when a button is lifted.
+		/// Interrupt raised when a button is pressed, as its line goes from high to low.
 		/// </summary>
 		public const int ButtonHighToLow = 16;
 	};

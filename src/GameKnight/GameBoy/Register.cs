@@ -210,7 +210,7 @@ namespace GameKnight.GameBoy
                 {
                     if ((DataArray[mask0] & mask1) == 0)
                     {
-                        Console.InterruptMask |= 0x10;
+                        Console.InterruptMask |= Interrupts.ButtonHighToLow;
                     }
                     DataArray[mask0] = (byte)(DataArray[mask0] | mask1);
                     return;
@@ -529,11 +529,11 @@ namespace GameKnight.GameBoy
                     {
                         if (ModeFlag == 1)
                         {
-                            Console.InterruptMask |= 1;
+                            Console.InterruptMask |= Interrupts.VideoBlank;
                         }
                         else if (((InterruptSelection & (1 << ModeFlag)) != 0) && !CoincidenceFlag)
                         {
-                            Console.InterruptMask |= 2;
+                            Console.InterruptMask |= Interrupts.STAT;
                         }
                         if (ModeFlag == 3)
                         {
@@ -603,7 +603,7 @@ namespace GameKnight.GameBoy
                             DataArray[1] = (byte)((value & 0xf8) | (DataArray[1] & 7));
                             if (DisplayEnabled && (ModeFlag <= 1))
                             {
-                                Console.InterruptMask |= 2;
+                                Console.InterruptMask |= Interrupts.STAT;
                             }
                             break;
 
@@ -622,9 +622,9 @@ namespace GameKnight.GameBoy
             private void CheckScanLineInterrupt()
             {
                 CoincidenceFlag = DataArray[4] == DataArray[5];
-                if (DisplayEnabled && CoincidenceFlag && (Coincidence && ((IE.Value & 2) != 0)))
+                if (DisplayEnabled && CoincidenceFlag && (Coincidence && ((IE.Value & Interrupts.STAT) != 0)))
                 {
-                    Console.InterruptMask |= 2;
+                    Console.InterruptMask |= Interrupts.STAT;
                 }
             }
         }
@@ -746,7 +746,7 @@ namespace GameKnight.GameBoy
                         if (Ticks >= 0x100)
                         {
                             Ticks = DataArray[2] + (Ticks & 0xff);
-                            Console.InterruptMask |= 4;
+                            Console.InterruptMask |= Interrupts.TimerOverflow;
                         }
                     }
                 }

@@ -167,9 +167,9 @@ namespace GameKnight.GameBoy
             case 1: if (HighByte) PaletteArray[PaletteIndex] = (ushort)(((value & 0x7F) << 8) | (PaletteArray[PaletteIndex] & 0xFF)); else PaletteArray[PaletteIndex] = (ushort)((PaletteArray[PaletteIndex] & 0x7F00) | value); ColorArray[PaletteIndex] = ((uint)(PaletteArray[PaletteIndex] & 0x1F) << 19) | ((uint)(PaletteArray[PaletteIndex] & 0x3E0) << 6) | ((uint)(PaletteArray[PaletteIndex] & 0x7C00) >> 7);
             if ((DataArray[0] & 0x80) != 0)
             {
-              int c = ((DataArray[0] & 63) + 1) & 63;
-              DataArray[0] = (byte)((DataArray[0] & 0x80) | c);
-              if ((c & 1) != 0) DataArray[1] = (byte)(PaletteArray[(c >> 1)] >> 8); else DataArray[1] = (byte)(PaletteArray[(c >> 1)]);
+              int Index = ((DataArray[0] & 63) + 1) & 63;
+              DataArray[0] = (byte)((DataArray[0] & 0x80) | Index);
+              if ((Index & 1) != 0) DataArray[1] = (byte)(PaletteArray[(Index >> 1)] >> 8); else DataArray[1] = (byte)(PaletteArray[(Index >> 1)]);
             }
             break;
           }
@@ -306,7 +306,7 @@ namespace GameKnight.GameBoy
         } 
       }
 
-      public int PatternTable { get { int c; if ((DataArray[0] & 0x10) != 0) c = 0; else c = 1; return c; } }
+      public int PatternTable { get { return ((DataArray[0] & 0x10) != 0) ? 0 : 1; } }
 
       public int ScanLine { get { return DataArray[4]; } set { DataArray[4] = (byte)(value % 154); } }
 
@@ -330,7 +330,7 @@ namespace GameKnight.GameBoy
         IE = Console.GetRegister<IE>();
       }
 
-      public byte this[int Address] { get { int c = Address & 7; switch (c) { case 1: return (byte)(0x80 | DataArray[1]); } return DataArray[Address & 7]; }
+      public byte this[int Address] { get { switch (Address & 7) { case 1: return (byte)(0x80 | DataArray[1]); } return DataArray[Address & 7]; }
         set
         {
           switch (Address & 7)

@@ -204,18 +204,18 @@ namespace GameKnight.GameBoy
 
             public void SetStatus(IControl Control, bool Pressed)
             {
-                int mask0 = ((Button)Control).Mask >> 4;
-                int mask1 = ((Button)Control).Mask & 0x0f;
+                int Group = ((Button)Control).Mask >> 4;
+                int Bit = ((Button)Control).Mask & 0x0f;
                 if (Pressed)
                 {
-                    if ((DataArray[mask0] & mask1) == 0)
+                    if ((DataArray[Group] & Bit) == 0)
                     {
                         Console.InterruptMask |= Interrupts.ButtonHighToLow;
                     }
-                    DataArray[mask0] = (byte)(DataArray[mask0] | mask1);
+                    DataArray[Group] = (byte)(DataArray[Group] | Bit);
                     return;
                 }
-                DataArray[mask0] = (byte)(DataArray[mask0] & ~mask1);
+                DataArray[Group] = (byte)(DataArray[Group] & ~Bit);
             }
         }
 
@@ -300,7 +300,7 @@ namespace GameKnight.GameBoy
                             }
                             else
                             {
-                                PaletteArray[PaletteIndex] = (ushort)((PaletteArray[PaletteIndex] & (ushort)0x7f00) | value);
+                                PaletteArray[PaletteIndex] = (ushort)((PaletteArray[PaletteIndex] & 0x7f00) | value);
                             }
                             ColorArray[PaletteIndex] = ((PaletteArray[PaletteIndex] & 0x001fu) << 19) |
                                                        ((PaletteArray[PaletteIndex] & 0x03e0u) << 6) |
@@ -308,7 +308,7 @@ namespace GameKnight.GameBoy
                             if ((DataArray[0] & 0x80) != 0)
                             {
                                 int index = ((DataArray[0] & 0x3f) + 1) & 0x3f;
-                                DataArray[0] = (byte)((DataArray[0] & 0x80) | ((byte)index));
+                                DataArray[0] = (byte)((DataArray[0] & 0x80) | index);
                                 if ((index & 1) != 0)
                                 {
                                     DataArray[1] = (byte)(PaletteArray[index >> 1] >> 8);
@@ -433,7 +433,6 @@ namespace GameKnight.GameBoy
                                 if (LCD.ModeFlag == 0)
                                 {
                                     Transfer();
-                                    return;
                                 }
                                 return;
                             }
@@ -571,7 +570,7 @@ namespace GameKnight.GameBoy
 
             public bool WindowEnabled
             {
-                get { return !((DataArray[0] & 0x20) == 0); }
+                get { return ((DataArray[0] & 0x20) != 0); }
             }
 
             private readonly IConsole Console = null;

@@ -437,13 +437,13 @@ namespace GameKnight.GameBoy
 				int ColorValue = 0;
 				int PixelX = 0;
 				var Address = this.Address + (TileAttributes.FlippedVertically?(7 - Offset)*2:Offset*2);
-				var PixelList = this.PatternTable[Address] | (this.PatternTable[Address + 1] << 8);
-				for (int PixelX0 = 7; PixelX0 >= 0; PixelX0--)
+				var TilePixels = this.PatternTable[Address] | (this.PatternTable[Address + 1] << 8);
+				for (int BitIndex = 7; BitIndex >= 0; BitIndex--)
 				{
-					PixelX = TileAttributes.FlippedHorizontally?X + PixelX0:X + (7 - PixelX0);
+					PixelX = TileAttributes.FlippedHorizontally?X + BitIndex:X + (7 - BitIndex);
 					if ((PixelX >= 0) && (PixelX < ColorArray.Length)) //< check if tile is visible at x position
 					{
-						ColorValue = (PixelList >> PixelX0 & 0x0001) | (PixelList >> PixelX0 + 7 & 0x0002);
+						ColorValue = (TilePixels >> BitIndex & 0x0001) | (TilePixels >> BitIndex + 7 & 0x0002);
 						ColorArray[PixelX] = (uint)(ColorValue << 24) | Palette.ColorArray[ColorValue | (TileAttributes.PaletteIndex << 2)];
 					}
 				}
@@ -734,7 +734,6 @@ namespace GameKnight.GameBoy
 			/// \param[in] ColorArray An array of color values to draw to.
 			public void Draw(int ScanLine, uint[] ColorArray)
 			{
-				int ColorValue = 0;
 				int PixelX = 0;
 				int ValueOffset = this.PaletteIndex << 2;
 				var YOffset = ScanLine - this.Y;

@@ -8,13 +8,17 @@ public class TimerAndPointerTests
     public void TimerCountsTimePassedExceptWhilePaused()
     {
         var Timer = new Timer();
+        var Other = new Timer();
         Thread.Sleep(20);
         var TimePassed = Timer.Update();
         Assert.InRange(TimePassed, 0.015, 5);
         Assert.Equal(TimePassed, Timer.TimePassed);
+        // Each timer counts from its own last update, and pausing one leaves the other running
+        Assert.InRange(Other.Update(), 0.015, 5);
         Timer.Pause();
         Thread.Sleep(50);
         Assert.Equal(0, Timer.Update());
+        Assert.InRange(Other.Update(), 0.045, 5);
         Timer.Resume();
         Assert.InRange(Timer.Update(), 0, 0.04);
         Timer.Reset();

@@ -23,7 +23,7 @@ namespace GameKnight
 		/// <summary>
 		/// Holds the value of the current read from the CPU clock.
 		/// </summary>
-		private static long Count;
+		private long Count;
 
 		/// <summary>
 		/// Static cached value holding the capacity of a single measured time in the CPU clock.
@@ -33,12 +33,12 @@ namespace GameKnight
 		/// <summary>
 		/// Holds the value of the previous read from the CPU clock.
 		/// </summary>
-		private static long LastCount;
+		private long LastCount;
 
 		/// <summary>
 		/// Set state of the timer.
 		/// </summary>
-		private static bool Paused;
+		private bool Paused;
 
 		/// <summary>
 		/// TimePassed caching.
@@ -65,6 +65,9 @@ namespace GameKnight
 		/// </summary>
 		public Timer()
 		{
+			Paused = false;
+			Count = 0;
+			LastCount = 0;
 			Reset();
 		}
 
@@ -74,9 +77,6 @@ namespace GameKnight
 		/// </summary>
 		static Timer()
 		{
-			Paused = false;
-			Count = 0;
-			LastCount = 0;
 			Frequency = 0;
 			if (!QueryPerformanceFrequency(out Frequency))
 			{

@@ -1378,7 +1378,7 @@ namespace GameKnight.GameBoy
             public static int CCF(Processor Processor, Opcode Opcode)
             {
                 Processor.NegativeFlag = false;
-                Processor.HalfCarryFlag = Processor.CarryFlag;
+                Processor.HalfCarryFlag = false;
                 Processor.CarryFlag = !Processor.CarryFlag;
                 return 0;
             }

@@ -84,7 +84,7 @@ public class ConsoleTests
         }, 0x00, 0x8000, 0x80);
         TestROM.Place(Image, 0x1000, Enumerable.Range(1, 48).Select(Value => (byte)Value).ToArray());
         var Console = TestROM.Start(Image);
-        TestROM.Run(Console, 4 * 456 * TestROM.Cycle);
+        TestROM.Run(Console, 8 * 456 * TestROM.Cycle);
         Assert.Equal(Enumerable.Range(1, 16), Enumerable.Range(0x8000, 16).Select(Address => (int)Console.VideoMemory.ReadU8(Address)));
         Assert.Equal(Enumerable.Range(17, 32), Enumerable.Range(0x8100, 32).Select(Address => (int)Console.VideoMemory.ReadU8(Address)));
         Assert.Equal(0xFF, Console.Memory.ReadU8(0xFF55));
@@ -93,10 +93,11 @@ public class ConsoleTests
     [Fact]
     public void StopSwitchesSpeedWhenKEY1IsPrepared()
     {
-        var Console = TestROM.Start(TestROM.Make(new byte[] { 0x3E, 0x01, 0xE0, 0x4D, 0x10, 0x18, 0xFE }, 0x00, 0x8000, 0x80));
-        var Speed = Console.Memory.ReadU8(0xFF4D) & 0x80;
+        // LD A,1; LD (FF4Dh),A; STOP; STOP: the switch clears the prepare bit, so the second STOP keeps double speed
+        var Console = TestROM.Start(TestROM.Make(new byte[] { 0x3E, 0x01, 0xE0, 0x4D, 0x10, 0x10, 0x18, 0xFE }, 0x00, 0x8000, 0x80));
+        Assert.Equal(0x00, Console.Memory.ReadU8(0xFF4D));
         TestROM.Run(Console, 456 * TestROM.Cycle);
-        Assert.Equal(Speed ^ 0x80, Console.Memory.ReadU8(0xFF4D) & 0x80);
+        Assert.Equal(0x80, Console.Memory.ReadU8(0xFF4D));
     }
 
     [Fact]

@@ -132,11 +132,11 @@ namespace GameKnight.GameBoy
     {
       public int Speed { get { return (Value >> 7) + 1; } }
 
-      public KEY1() : base(0x80) { }
+      public KEY1() : base(0x00) { }
 
       public override byte this[int Address] { set { Value = (byte)((Value & 0x80) | (value & 1)); } }
 
-      public void SpeedSwitch() { if ((Value & 1) != 0) Value ^= 0x80; }
+      public void SpeedSwitch() { if ((Value & 1) != 0) Value = (byte)((Value ^ 0x80) & 0x80); }
     }
 
     public class BCP : IRegister, IPalette

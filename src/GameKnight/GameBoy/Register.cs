@@ -230,7 +230,7 @@ namespace GameKnight.GameBoy
 
             public KEY1()
                 :
-                base(0x80)
+                base(0x00)
             {
             }
 
@@ -243,7 +243,7 @@ namespace GameKnight.GameBoy
             {
                 if ((Value & 1) != 0)
                 {
-                    Value = (byte)(Value ^ 0x80);
+                    Value = (byte)((Value ^ 0x80) & 0x80);
                 }
             }
         }
